@@ -113,9 +113,8 @@ namespace Melreno.DecalDev.Plugins.XPender
 				return;
 			}
 
-			// Both values are uint, so a target level whose table value is below the current total
-			// XP wraps to a very large number instead of going negative.
-			uint deltaXp = selectedXpTable[args.Index] - selectedSkillXp;
+			// Signed, so a target level below the current total XP shows a negative cost.
+			long deltaXp = (long)selectedXpTable[args.Index] - selectedSkillXp;
 			staticXp2.Text = deltaXp.ToString();
 		}
 
@@ -183,6 +182,12 @@ namespace Melreno.DecalDev.Plugins.XPender
 				break;
 			}
 
+			if ( selectedXpTable == null )
+			{
+				xpFunc = null;
+				return;
+			}
+
 			// Slider positions index straight into the XP table, so the maximum is the last valid
 			// index.
 			slider.Maximum = selectedXpTable.Length - 1;
@@ -206,7 +211,7 @@ namespace Melreno.DecalDev.Plugins.XPender
 				return;
 			}
 
-			// Same unsigned subtraction as the slider preview; the level check above keeps the
+			// An unsigned subtraction; the level check above keeps the
 			// target above the current level, and the unspent check below refuses any result
 			// larger than the unassigned XP.
 			uint deltaXp = selectedXpTable[newSkillLevel] - selectedSkillXp;
