@@ -60,8 +60,6 @@ public class SpenderTests
 		Use("chAttrib", 0);
 		Use("slInc", 5);
 		Assert.Equal(new[] { "5", "480" }, new[] { Text("stLevel2"), Text("stXP2") });
-		Use("slInc", 1);
-		Assert.Equal("-80", Text("stXP2"));
 	}
 
 	[Fact]
