@@ -52,9 +52,7 @@ namespace Melreno.DecalDev.Plugins.XPender
 
 		void FillChoice<T>( IdNameTable<T> table, int choiceIndex) where T : IIdNameTableEntry
 		{
-			ChoiceWrapper choice = null;
-
-			choice = choices[choiceIndex] as ChoiceWrapper;
+			ChoiceWrapper choice = choices[choiceIndex];
 			for (int i = 0; i < table.Length; ++i)
 			{
 				T entry = table[i];
