@@ -79,8 +79,7 @@ namespace Melreno.DecalDev.Plugins.XPender
 		/// </summary>
 		uint[] FillArray( RawTable<long> table )
 		{
-			uint[] arr = null;
-			arr = new uint[table.Length];
+			uint[] arr = new uint[table.Length];
 			for( int i = 0; i < table.Length; ++i )
 			{
 				arr[i] = (uint)table[i];
